@@ -97,7 +97,7 @@ public class M4Tranq : Script {
 				Tranq = false;
 			}
 		}
-		for (int i = 0; i < TranqVictims.Count; i++)
+		for (int i = TranqVictims.Count - 1; i >= 0; i--)
 		{
 			if(TranqVictims[i].Exists())
 			{
@@ -165,8 +165,9 @@ public class M4Tranq : Script {
 	void Tranq_Tick (object sender, EventArgs e)
 	{
 		// Queued stumbles advance before new ones are started, so each victim moves one step per
-		// tick.
-		for (int i = 0; i < NextStumble.Count; i++)
+		// tick. Walking the queue from its end leaves the entries that PedStumble appends for the
+		// next tick.
+		for (int i = NextStumble.Count - 1; i >= 0; i--)
 		{
 			PedStumble(NextStumble[i]);
 			NextStumble.RemoveAt(i);
