@@ -178,7 +178,7 @@ public class M4Tranq : Script {
 		{
 			if(Haj.Exists())
 			{
-			if(Haj.HasBeenDamagedBy(Weapon.Rifle_M4))
+			if(Haj != Player.Character && Haj.HasBeenDamagedBy(Weapon.Rifle_M4))
 			{
 				// Clearing the damage record stops the same hit from adding a dose again on the
 				// next tick.
@@ -191,7 +191,7 @@ public class M4Tranq : Script {
 					Haj.Metadata.PedTranqTime = Dosage;
 					Haj.CowerInsteadOfFleeing = false;
 				}
-				TranqVictims.Add(Haj);
+				if(!TranqVictims.Contains(Haj)) { TranqVictims.Add(Haj); }
 			}
 			if(Haj.isAliveAndWell) {
 				if(Haj.PedType == GTA.PedType.Cop) {

@@ -11,7 +11,7 @@ namespace GTA
 {
     public enum Weapon { Rifle_M4 }
 
-    public enum PedType { Cop, Civilian }
+    public enum PedType { Civilian, Cop }
 
     public class Script
     {
@@ -95,7 +95,7 @@ namespace GTA
 
         public static Ped[] GetPeds(Vector3 position, float radius)
         {
-            return Peds.Where(p => p.Position.DistanceTo(position) <= radius).ToArray();
+            return Peds.Prepend(Script.Player.Character).Where(p => p.Position.DistanceTo(position) <= radius).ToArray();
         }
     }
 

@@ -60,7 +60,7 @@ public class TranqTests
         Assert.Equal(20, Ped("a").Accuracy);
         Assert.Single(M4Tranq.TranqVictims);
         Run("hit a", "tick 1");
-        Assert.Equal(2, M4Tranq.TranqVictims.Count);
+        Assert.Single(M4Tranq.TranqVictims);
         Assert.Equal(30 - 0.06 - 0.06 + 30, (double)Ped("a").Metadata.PedTranqTime, 6);
         Assert.False(Ped("far").Metadata.Contains("PedTranqTime"));
     }
