@@ -17,7 +17,7 @@ public class TranqStep : Script
 
     public TranqStep()
     {
-        this.Tick += new EventHandler(Tranqset_Tick);
+        Tick += TranqStep_Tick;
         
         
         
@@ -25,7 +25,7 @@ public class TranqStep : Script
 
     
 
-    private void Tranqset_Tick(object sender, EventArgs e)
+    private void TranqStep_Tick(object sender, EventArgs e)
     {
 
         // Thresholds run in ascending order so the highest one passed wins; e.g. Potency 65 passes
