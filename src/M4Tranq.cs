@@ -25,7 +25,7 @@ public class M4Tranq : Script {
 	public static List<Ped> NextStumble = new List<Ped>();
 	
 	String SoundFolder = Game.InstallFolder + "\\scripts\\sounds\\";
-	public static System.Media.SoundPlayer BeatSound = new System.Media.SoundPlayer();
+	public static SoundPlayer BeatSound = new SoundPlayer();
 	Random Rand = new Random();
 	
 	public M4Tranq ()
@@ -194,7 +194,7 @@ public class M4Tranq : Script {
 				if(!TranqVictims.Contains(Haj)) { TranqVictims.Add(Haj); }
 			}
 			if(Haj.isAliveAndWell) {
-				if(Haj.PedType == GTA.PedType.Cop) {
+				if(Haj.PedType == PedType.Cop) {
 					if(!Exists(Haj.CurrentVehicle)) {
 						if(!(FootCopCanHave)) {
 							// Only peds that carry the M4 have it swapped for an AK47, which

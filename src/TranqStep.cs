@@ -58,12 +58,12 @@ public class TranqStep : Script
             // later tick.
             Function.Call("CLEAR_CHAR_LAST_WEAPON_DAMAGE", Player.Character);
 
-            if(GTA.Game.CurrentCamera.Exists())
+            if(Game.CurrentCamera.Exists())
             {
                 M4Tranq.Tranq = true;
                 M4Tranq.TranqTime = M4Tranq.AIDosage;
 
-                Function.Call("SET_DRUNK_CAM", GTA.Game.CurrentCamera, 0.3f, (int)M4Tranq.TranqTime * 1000);
+                Function.Call("SET_DRUNK_CAM", Game.CurrentCamera, 0.3f, (int)M4Tranq.TranqTime * 1000);
 
             }
         }
@@ -77,7 +77,7 @@ public class TranqStep : Script
                 
                 // Passing a camera strength of 1 for 1 ms ends the sway before the flag is
                 // cleared.
-                Function.Call("SET_DRUNK_CAM", GTA.Game.CurrentCamera, 1f, 1); M4Tranq.TranqTime = 0; M4Tranq.Tranq = false; 
+                Function.Call("SET_DRUNK_CAM", Game.CurrentCamera, 1f, 1); M4Tranq.TranqTime = 0; M4Tranq.Tranq = false; 
             }
         }
 
